@@ -380,6 +380,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
 
     public void WWWerrorButton()
     {
+        GlobalManager.firstInMain = true;
         GUIMessageBoxManager.Instance.Close();
         DestroyObject(gameObject.GetComponent<GUIMessageBoxManager>());
         SceneMgr.Instance.UnloadLastScene("SceneLoading");
@@ -428,7 +429,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
     {
         if(GlobalManager.nextSceneName == "SceneMainMenu")
         {
-
+            StartCoroutine(OnUpdateResource());
         }
         else if (GlobalManager.nextSceneName == "SceneVerification")
         {
@@ -865,6 +866,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             GlobalManager.UseLocalResult = uselocal;
 
 
+            {
             //下载图片识别库
             imageTargetNamesList.Clear();//测试时，需要清空
 
@@ -971,6 +973,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                     }
                 }
 
+            }
             }
             
             
