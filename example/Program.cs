@@ -1,7 +1,8 @@
 // The program's start, doing the host's part: it registers the scene builders, sets the data folder,
 // opens SceneLoading as the first scene and runs frames until the main menu has opened (or a time limit
 // passes). The engine's log goes to the console.
-//   dotnet run --project example [-- [--clean] [--lang EN]]
+// With "game" it then goes on to SceneGame through SceneLoading, as the main menu's buttons do.
+//   dotnet run --project example [-- [--clean] [EN] [game]]
 using System;
 using System.IO;
 using UnityEngine;
@@ -27,6 +28,14 @@ public static class Program
         SceneManager.LoadSceneAsync("SceneLoading", LoadSceneMode.Single);
         bool inMenu = EngineHost.RunUntil(() => GlobalManager.currentSceneName == "SceneMainMenu", 60);
         Console.WriteLine(inMenu ? "[host] SceneMainMenu opened" : "[host] the main menu did not open within 60 s");
-        return inMenu ? 0 : 1;
+        if (!inMenu || Array.IndexOf(args, "game") < 0)
+        {
+            return inMenu ? 0 : 1;
+        }
+
+        SceneMgr.Instance.StartCoroutine(SceneMgr.Instance.ChangeScene("SceneGame", true));
+        bool inGame = EngineHost.RunUntil(() => GlobalManager.currentSceneName == "SceneGame", 60);
+        Console.WriteLine(inGame ? "[host] SceneGame opened" : "[host] the game did not open within 60 s");
+        return inGame ? 0 : 1;
     }
 }

@@ -23,19 +23,8 @@ public abstract class AppTest : IDisposable
 
     protected AppTest()
     {
-        EngineHost.Reset();
-        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        Application.systemLanguage = SystemLanguage.Chinese;
-        Application.platform = RuntimePlatform.LinuxPlayer;
-        Application.persistentDataPath = Data;
+        Restart();
         Directory.CreateDirectory(Data);
-        GlobalManager.ImageTargetsDic.Clear();
-        GlobalManager.VerifyFlag = GlobalManager.getUserActive = GlobalManager.UseLocalResult = false;
-        GlobalManager.nextSceneName = "SceneMainMenu";
-        GlobalManager.currentSceneName = string.Empty;
-        GlobalManager.firstInMain = true;
-        Scenes.RegisterAll();
-
         CopyFolder(Path.Combine(RepoRoot(), "stubs", "server"), Served);
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -45,6 +34,22 @@ public abstract class AppTest : IDisposable
         listener.Start();
         Task.Run(Serve);
         AppConst.ServerRoot = "http://127.0.0.1:" + port + "/";
+    }
+
+    /// <summary>A new run of the app on the same device: the data folder stays.</summary>
+    protected void Restart()
+    {
+        EngineHost.Reset();
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.systemLanguage = SystemLanguage.Chinese;
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        Application.persistentDataPath = Data;
+        GlobalManager.ImageTargetsDic.Clear();
+        GlobalManager.VerifyFlag = GlobalManager.getUserActive = GlobalManager.UseLocalResult = false;
+        GlobalManager.nextSceneName = "SceneMainMenu";
+        GlobalManager.currentSceneName = string.Empty;
+        GlobalManager.firstInMain = true;
+        Scenes.RegisterAll();
     }
 
     private async Task Serve()
@@ -96,7 +101,8 @@ public abstract class AppTest : IDisposable
 
     protected static void Run(Func<bool> condition, string what, float seconds = 20)
     {
-        Assert.True(EngineHost.RunUntil(condition, seconds), "timed out waiting for " + what);
+        Assert.True(EngineHost.RunUntil(condition, seconds), "timed out waiting for " + what + "; the log ends:\n"
+            + string.Join("\n", EngineHost.Logs.GetRange(Math.Max(0, EngineHost.Logs.Count - 12), Math.Min(12, EngineHost.Logs.Count))));
     }
 
     protected static void Frames(int count)

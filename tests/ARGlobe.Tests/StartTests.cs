@@ -24,7 +24,7 @@ public class StartTests : AppTest
     [InlineData("0.9", true)]
     public void OnlyANewVersionSetsTheUpdateFlag(string savedVersion, bool update)
     {
-        string list = File.ReadAllText(Path.Combine(Served, "files.xml")).Replace("version=\"1.0\"", "version=\"" + savedVersion + "\"");
+        string list = File.ReadAllText(Path.Combine(Served, "files.xml")).Replace("<files version=\"1.0\"", "<files version=\"" + savedVersion + "\"");
         File.WriteAllText(Path.Combine(Data, AppConst.localFilesXml), list);
 
         StartApp();
