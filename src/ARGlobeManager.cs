@@ -99,6 +99,7 @@ public class ARGlobeManager : MonoBehaviour
     private void OnTargetLoad(ImageTrackerBaseBehaviour trackerBehaviour, ImageTargetBaseBehaviour targetBehaviour, Target target, bool status)
     {
         CollectImageTarget(target.Name, targetBehaviour.gameObject);
+        if (IsAllTargetLoaded()) BeginAR();
         Debug.Log("<Global Handler> Load target (" + status + "): " + target.Id + " (" + target.Name + ")  -> " + trackerBehaviour + ",  gameObject=" + targetBehaviour.gameObject);
     }
 

@@ -4,6 +4,7 @@
 // image file (Path; Storage Absolute = as is, Assets = under streamingAssetsPath, App = under persistentDataPath)
 // on a later frame, like the real SDK: TargetLoad fires on the target and then on the tracker, status = the file
 // could be read; the target gets a Target with Name = its Name and a new unique Id. A re-Bind loads it again.
+// A bound target that is destroyed is unloaded: TargetUnload fires on the target and then on the tracker.
 // The camera fires FrameUpdate every frame; TextMessage and PlaneTextureCreated never fire here.
 // Host calls (not in the real SDK), standing in for the camera seeing / losing a printed marker:
 //   bool ARBuilder.Instance.ShowTarget(string name) — the loaded target with that Name, bound to a tracker that
@@ -18,7 +19,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-#pragma warning disable CS0067 // TargetUnload, TextMessage, PlaneTextureCreated are never raised here
+#pragma warning disable CS0067 // TextMessage and PlaneTextureCreated are never raised here
 
 namespace EasyAR
 {
@@ -138,6 +139,13 @@ namespace EasyAR
             StartCoroutine(LoadTarget(target));
         }
 
+        internal void Unload(ImageTargetBaseBehaviour target)
+        {
+            Targets.Remove(target);
+            target.OnUnload(this);
+            if (TargetUnload != null) TargetUnload(this, target, target.Target, true);
+        }
+
         private IEnumerator LoadTarget(ImageTargetBaseBehaviour target)
         {
             yield return null;
@@ -207,6 +215,16 @@ namespace EasyAR
         internal void OnLoad(ImageTrackerBaseBehaviour tracker, bool status)
         {
             if (TargetLoad != null) TargetLoad(this, tracker, status);
+        }
+
+        internal void OnUnload(ImageTrackerBaseBehaviour tracker)
+        {
+            if (TargetUnload != null) TargetUnload(this, tracker, true);
+        }
+
+        private void OnDestroy()
+        {
+            if (tracker != null && Target != null) tracker.Unload(this);
         }
     }
 

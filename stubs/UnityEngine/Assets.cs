@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's assets and loading: WWW, Resources, AssetBundle, and the asset types
 // (TextAsset, Sprite, Texture2D, AudioClip, Shader) with AudioSource, Camera, ParticleSystem, LineRenderer.
 // Resources reads the game's Resources folder copied beside the program (src/Resources): an image file
-// gives a Sprite or Texture2D, a .prefab file a blank GameObject asset, a .json file a ScriptableObject of
+// gives a Sprite or Texture2D, a .prefab file a blank GameObject asset (with one blank child for each
+// line of the file that is not a # comment), a .json file a ScriptableObject of
 // the asked type with its public fields filled, any other file a TextAsset.
 // The stand-in's asset-bundle format: a bundle file is a zip whose entries are its assets, each named by
 // its asset name plus an extension: .txt gives a TextAsset, .wav an AudioClip, .png/.jpg a Sprite or
@@ -110,7 +111,15 @@ namespace UnityEngine
             extension = extension.ToLowerInvariant();
             Object asset;
             if (Images.Contains(extension)) asset = typeof(Texture2D).IsAssignableFrom(type) ? new Texture2D() : (Object)new Sprite();
-            else if (extension == ".prefab") asset = GameObject.CreateAsset(name);
+            else if (extension == ".prefab")
+            {
+                GameObject prefab = GameObject.CreateAsset(name);
+                foreach (string line in Encoding.UTF8.GetString(data).Split('\n'))
+                {
+                    if (line.Trim().Length > 0 && !line.StartsWith("#")) GameObject.CreateAsset(line.Trim()).transform.SetParentRaw(prefab.transform);
+                }
+                asset = prefab;
+            }
             else if (extension == ".wav") asset = AudioClip.FromWav(name, data);
             else if (extension == ".json" && typeof(ScriptableObject).IsAssignableFrom(type))
             {

@@ -151,8 +151,9 @@ namespace UnityEngine
         {
             get
             {
+                if (destroyed || !active || isAsset) return false;
                 Transform p = transform.parent;
-                return active && !destroyed && !isAsset && (p == null || p.gameObject.activeInHierarchy);
+                return p == null || p.gameObject.activeInHierarchy;
             }
         }
 
