@@ -31,6 +31,12 @@ public class GameManagerSolarSystem : GameManagerBase {
         }
 
         protected override void ChildStart() {
+            InitSolarSystem();
+            InitSolarSystemBar();
+        }
+
+        void Update() {
+            updateSolarSystem();
         }
 
         public bool isLookingAtSun() {
@@ -71,7 +77,7 @@ public class GameManagerSolarSystem : GameManagerBase {
         }
 
         public void InitSolarSystem() {
-            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01").gameObject;
+            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01")?.gameObject;
             if (solarSystem != null) {
                 Transform[] children = solarSystem.GetComponentsInChildren<Transform>();
                 SolarSystemDic = new Dictionary<string, Transform>();
@@ -157,7 +163,7 @@ public class GameManagerSolarSystem : GameManagerBase {
             GameObject solarSystemMenuPanel = guiRoot.transform.Find("Canvas/SolarSystemMenuPanel").gameObject;
             GameObject bar = solarSystemMenuPanel.transform.Find("bar").gameObject;
 
-            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01").gameObject;
+            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01")?.gameObject;
             if (solarSystem != null) {
                 List<GameObject> goList = new List<GameObject>();
                 foreach (KeyValuePair<string, Transform> kv in SolarSystemDic) {
@@ -197,7 +203,7 @@ public class GameManagerSolarSystem : GameManagerBase {
         }
 
         public void updateSolarSystem() {
-            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01").gameObject;
+            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01")?.gameObject;
             if (solarSystem != null) {
                 Transform _trans = null;
                 _trans = solarSystem.transform;
