@@ -55,7 +55,8 @@ public static class Scenes
         Child(sun, "sun_light", Vector3.zero);
         GameObject earth = Child(sphere, "earth", new Vector3(5, 0, 0));
         Child(earth, "moon", new Vector3(1, 0, 0));
-        Child(earthMoon, "center_point1", Vector3.zero, typeof(TrollDrawLine));
+        // The orbit lines lie in the XY plane, in which the earth circles the sun.
+        Child(earthMoon, "center_point1", Vector3.zero, typeof(TrollDrawLine)).transform.localRotation = Quaternion.Euler(90, 0, 0);
         Child(earthMoon, "center_point2", Vector3.zero, typeof(TrollDrawLine));
 
         GameObject popUp = Child(canvas, "PopUpPanel2", Vector3.zero);
@@ -103,7 +104,7 @@ public static class Scenes
         }
         for (int i = 1; i <= names.Length + 1; i++)
         {
-            Child(solarSystem, "center_point" + i, Vector3.zero);
+            Child(solarSystem, "center_point" + i, Vector3.zero).transform.localRotation = Quaternion.Euler(90, 0, 0);
         }
         GameObject bar = Child(Child(canvas, "SolarSystemMenuPanel", Vector3.zero), "bar", Vector3.zero, typeof(SolarSystemMenuAnimation));
         bar.SetActive(false);
