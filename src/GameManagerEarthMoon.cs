@@ -45,6 +45,15 @@ public class GameManagerEarthMoon : GameManagerBase {
         }
 
         override protected void ChildStart() {
+            InitSolarSystem();
+            InitButton();
+        }
+
+        void Update() {
+            UpdateMoonRevolutionAndAutogiration();
+            UpdateRevolution();
+            UpdateAutogiration();
+            updatePopupWindow();
         }
 
         private Vector3 earth_pos_bak;
@@ -79,9 +88,8 @@ public class GameManagerEarthMoon : GameManagerBase {
         }
 
         public void InitSolarSystem() {
-            // Find returns null when the path is missing, so .gameObject throws before the null
-            // check below can help.
-            GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/Sphere01").gameObject;
+            // Find returns null when the model is missing, and the null check below then skips it.
+            Transform solarSystem = earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/Sphere01");
             if (solarSystem != null) {
                 Transform[] children = solarSystem.GetComponentsInChildren<Transform>();
 
@@ -170,9 +178,7 @@ public class GameManagerEarthMoon : GameManagerBase {
             Transform _trans = null;
             if (SolarSystemDic.TryGetValue("earth", out _trans)) {
                 Vector3 _pos = _trans.position;
-                // Puts the earth back at its parent's origin; the saved position earth_pos_bak is
-                // not used here.
-                _trans.localPosition = Vector3.zero;
+                _trans.position = earth_pos_bak;
 
                 _trans.rotation = earth_rotation_bak;
             }
@@ -397,6 +403,8 @@ public class GameManagerEarthMoon : GameManagerBase {
             popUpWindowAudio.PlayAsyncAudio(ac);
             // Playback starts automatically, so the "On" image is shown to match.
             SoundBtnManager(true);
+            soundBtn.SetActive(true);
+            soundBtn.GetComponent<Button>().onClick.AddListener(() => OnManualAudioButtonClick(ac));
         }
 
         public void ShowPopUpWindow2(int btn_index, bool flag) {

@@ -1620,7 +1620,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
         {
             callback(asset);
         }
-        ab.Unload(true);
+        ab.Unload(false);
 
     }
 }

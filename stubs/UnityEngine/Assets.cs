@@ -175,7 +175,15 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
+        private static readonly List<AssetBundle> loaded = new List<AssetBundle>();
         private Dictionary<string, KeyValuePair<string, byte[]>> entries = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
+        private List<Object> loadedObjects = new List<Object>();
+
+        /// <summary>The bundles loaded and not yet unloaded.</summary>
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
+        {
+            return loaded.ToArray();
+        }
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -196,6 +204,7 @@ namespace UnityEngine
                     }
                 }
             }
+            loaded.Add(ab);
             return ab;
         }
 
@@ -208,7 +217,9 @@ namespace UnityEngine
         {
             KeyValuePair<string, byte[]> entry;
             if (!entries.TryGetValue(name, out entry)) return null;
-            return AssetReader.Read(name, entry.Key, entry.Value, type);
+            Object asset = AssetReader.Read(name, entry.Key, entry.Value, type);
+            if (asset != null) loadedObjects.Add(asset);
+            return asset;
         }
 
         public T LoadAsset<T>(string name) where T : Object
@@ -226,9 +237,12 @@ namespace UnityEngine
             return new AssetBundleRequest { asset = LoadAsset(name, type) };
         }
 
+        /// <summary>With true, the objects loaded from the bundle are destroyed too, as in Unity.</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
             entries.Clear();
+            loaded.Remove(this);
+            if (unloadAllLoadedObjects) foreach (Object o in loadedObjects) DestroyImmediate(o);
         }
     }
 
