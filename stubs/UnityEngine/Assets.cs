@@ -184,7 +184,15 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
+        private static readonly List<AssetBundle> loaded = new List<AssetBundle>();
         private Dictionary<string, KeyValuePair<string, byte[]>> entries = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
+        private List<Object> loadedObjects = new List<Object>();
+
+        /// <summary>The bundles loaded and not yet unloaded.</summary>
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles()
+        {
+            return loaded.ToArray();
+        }
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -205,6 +213,7 @@ namespace UnityEngine
                     }
                 }
             }
+            loaded.Add(ab);
             return ab;
         }
 
@@ -217,7 +226,9 @@ namespace UnityEngine
         {
             KeyValuePair<string, byte[]> entry;
             if (!entries.TryGetValue(name, out entry)) return null;
-            return AssetReader.Read(name, entry.Key, entry.Value, type);
+            Object asset = AssetReader.Read(name, entry.Key, entry.Value, type);
+            if (asset != null) loadedObjects.Add(asset);
+            return asset;
         }
 
         public T LoadAsset<T>(string name) where T : Object
@@ -235,9 +246,12 @@ namespace UnityEngine
             return new AssetBundleRequest { asset = LoadAsset(name, type) };
         }
 
+        /// <summary>With true, the objects loaded from the bundle are destroyed too, as in Unity.</summary>
         public void Unload(bool unloadAllLoadedObjects)
         {
             entries.Clear();
+            loaded.Remove(this);
+            if (unloadAllLoadedObjects) foreach (Object o in loadedObjects) DestroyImmediate(o);
         }
     }
 
