@@ -31,6 +31,11 @@ public static class Program
     private static bool ChangeScene(string scene, bool throughLoading)
     {
         SceneMgr.Instance.StartCoroutine(SceneMgr.Instance.ChangeScene(scene, throughLoading));
+        return Opened(scene);
+    }
+
+    private static bool Opened(string scene)
+    {
         bool opened = EngineHost.RunUntil(() => SceneManager.GetSceneByName(scene).isLoaded && !SceneManager.GetSceneByName("SceneLoading").isLoaded, 60);
         Console.WriteLine(opened ? "[host] " + scene + " opened" : "[host] " + scene + " did not open within 60 s");
         return opened;
@@ -66,7 +71,7 @@ public static class Program
         {
             return 1;
         }
-        if (Has(args, "game") && !(ChangeScene("SceneMainMenu", false) && Game()))
+        if (Has(args, "game") && !Game())
         {
             return 1;
         }
@@ -108,24 +113,54 @@ public static class Program
             EngineHost.ClickGUIButton("确定");
             Frames(2);
         }
-        Input.PressKey(KeyCode.Escape);
+        Console.WriteLine("[host] Android's back key");
         Application.platform = RuntimePlatform.Android;
-        return EngineHost.RunUntil(() => SceneManager.GetSceneByName("SceneMainMenu").isLoaded, 10);
+        Input.PressKey(KeyCode.Escape);
+        bool back = EngineHost.RunUntil(() => SceneManager.GetSceneByName("SceneMainMenu").isLoaded, 10);
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        Console.WriteLine(back ? "[host] SceneMainMenu opened" : "[host] the back key did not lead to the main menu");
+        return back;
     }
 
     private static bool Game()
     {
-        GameManagerSolarSystem.SendGameObjectEventHandler onPlanets = list => Console.WriteLine("[host] the planet bar got: " + string.Join(", ", list.ConvertAll(go => go.name)));
-        if (!ChangeScene("SceneGame", true))
+        // The planet bar's listener (not in this code) takes the planet list before the manager starts.
+        SceneMgr.Instance.StartCoroutine(SceneMgr.Instance.ChangeScene("SceneGame", true));
+        if (EngineHost.RunUntil(() => GameManagerSolarSystem.Instance != null, 60))
+        {
+            GameManagerSolarSystem.Instance.SendGameObject += list => Console.WriteLine("[host] the planet bar got: " + string.Join(", ", list.ConvertAll(go => go.name)));
+        }
+        if (!Opened("SceneGame"))
         {
             return false;
         }
-        GameManagerSolarSystem.Instance.SendGameObject += onPlanets;
         EngineHost.RunUntil(() => ARGlobeManager.Instance.IsAllTargetLoaded(), 10);
         Console.WriteLine("[host] image targets loaded: " + string.Join(", ", GlobalManager.ImageTargetsDic.Keys));
         Transform model = GlobalManager.ImageTargetsDic["globe_globe_front"].transform.Find("model");
         Console.WriteLine("[host] the camera finds globe_globe_front: " + ARBuilder.Instance.ShowTarget("globe_globe_front") + ", its model shown " + model.gameObject.activeInHierarchy);
         Console.WriteLine("[host] the camera loses globe_globe_front: " + ARBuilder.Instance.HideTarget("globe_globe_front") + ", its model shown " + model.gameObject.activeInHierarchy);
+
+        GameManagerEarthMoon earthMoon = GameManagerEarthMoon.Instance;
+        Transform earth = earthMoon.SolarSystemDic["earth"], moon = earthMoon.EarthMoonSystemDic["moon"];
+        Console.WriteLine("[host] earth-moon: " + string.Join(", ", earthMoon.SolarSystemDic.Keys) + " / " + string.Join(", ", earthMoon.EarthMoonSystemDic.Keys)
+            + "; orbit line radii " + GameObject.Find("center_point1").GetComponent<TrollDrawLine>().radius + " and " + earth.Find("center_point2").GetComponent<TrollDrawLine>().radius);
+        Frames(100);
+        Console.WriteLine("[host] after 100 frames: earth at " + earth.position + ", the moon " + Vector3.Distance(earth.position, moon.position).ToString("F2") + " from it");
+        Transform popUp = earthMoon.guiRoot.transform.Find("Canvas/PopUpPanel2");
+        EngineHost.Click(earthMoon.earthMoonBtn.transform.Find("earth_btn").gameObject);
+        Frames(2);
+        AudioSource audio = popUp.Find("popUpAudioGo").GetComponent<AudioSource>();
+        Console.WriteLine("[host] earth_btn clicked: popup open " + popUp.gameObject.activeSelf + ", text: " + popUp.Find("TextScrollView/Viewport/Content").GetComponent<Text>().text);
+        Console.WriteLine("[host] playing " + audio.clip.name);
+        EngineHost.RunUntil(() => audio.clip.name == "earth_desc_audio", 10);
+        Console.WriteLine("[host] then playing " + audio.clip.name + ", animation frame " + popUp.Find("animation2").GetComponent<Image>().sprite.name);
+        GameObject sound = popUp.Find("TextScrollView/Button_Sound").gameObject;
+        EngineHost.Click(sound);
+        Console.WriteLine("[host] sound button: playing " + audio.isPlaying);
+        EngineHost.Click(sound);
+        Console.WriteLine("[host] sound button: playing " + audio.isPlaying);
+        earthMoon.ShowPopUpWindow2(2, false);
+        Console.WriteLine("[host] popup closed: open " + popUp.gameObject.activeSelf + ", earthRoot shown " + earthMoon.earthRoot.activeSelf);
 
         GameManagerSolarSystem solar = GameManagerSolarSystem.Instance;
         Console.WriteLine("[host] solar system: " + string.Join(", ", solar.SolarSystemDic.Keys) + "; round the earth: " + string.Join(", ", solar.EarthMoonSystemDic.Keys)
