@@ -80,6 +80,8 @@ public abstract class AppTest : IDisposable
     {
         listener.Close();
         EngineHost.Reset();
+        Directory.Delete(Served, true);
+        try { Directory.Delete(Data, true); } catch (IOException) { }
     }
 
     protected static string RepoRoot()
