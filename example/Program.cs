@@ -57,12 +57,15 @@ public static class Program
         Scenes.RegisterAll();
 
         SceneManager.LoadSceneAsync("SceneLoading", LoadSceneMode.Single);
-        bool inMenu = EngineHost.RunUntil(() => GlobalManager.currentSceneName == "SceneMainMenu", 60);
-        Console.WriteLine(inMenu ? "[host] SceneMainMenu opened" : "[host] the main menu did not open within 60 s");
+        bool inMenu = EngineHost.RunUntil(() => GlobalManager.currentSceneName == "SceneMainMenu" || (GUIMessageBoxManager.Instance != null && GUIMessageBoxManager.Instance.Showing), 60)
+            && GlobalManager.currentSceneName == "SceneMainMenu";
         if (!inMenu)
         {
+            Console.WriteLine(GUIMessageBoxManager.Instance != null && GUIMessageBoxManager.Instance.Showing ? "[host] message box: " + GUIMessageBoxManager.Instance.Message
+                : "[host] the main menu did not open within 60 s");
             return 1;
         }
+        Console.WriteLine("[host] SceneMainMenu opened");
         if (Has(args, "menu"))
         {
             ShowMenu();
