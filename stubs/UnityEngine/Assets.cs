@@ -141,11 +141,6 @@ namespace UnityEngine
         /// <summary>The Resources folder that ships with the game, copied beside the program.</summary>
         internal static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static Object Load(string path, Type type)
         {
             string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? string.Empty);

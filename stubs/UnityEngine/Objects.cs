@@ -118,8 +118,6 @@ namespace UnityEngine
         private bool active = true;
         private bool isAsset;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, false) { }
 
         public GameObject(string name, params Type[] types) : this(name, false)
@@ -322,11 +320,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return EngineHost.StartCoroutine(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineHost.StopCoroutines(this);
         }
 
         public void Invoke(string methodName, float time)

@@ -9,13 +9,13 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsEditor, WindowsPlayer, OSXEditor, OSXPlayer, LinuxEditor, LinuxPlayer, Android, IPhonePlayer }
+    public enum RuntimePlatform { WindowsEditor, LinuxPlayer, Android, IPhonePlayer }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public enum SystemLanguage { Chinese, ChineseSimplified, ChineseTraditional, English }
 
-    public enum KeyCode { None, Escape, Return, Space }
+    public enum KeyCode { None, Escape }
 
     public static class Application
     {
@@ -45,23 +45,15 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        private static Dictionary<string, object> prefs = new Dictionary<string, object>();
+        private static Dictionary<string, int> prefs = new Dictionary<string, int>();
 
         public static int GetInt(string key, int defaultValue = 0)
         {
-            object v;
-            return prefs.TryGetValue(key, out v) && v is int i ? i : defaultValue;
+            int v;
+            return prefs.TryGetValue(key, out v) ? v : defaultValue;
         }
 
         public static void SetInt(string key, int value) { prefs[key] = value; }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            object v;
-            return prefs.TryGetValue(key, out v) && v is string s ? s : defaultValue;
-        }
-
-        public static void SetString(string key, string value) { prefs[key] = value; }
 
         public static bool HasKey(string key) { return prefs.ContainsKey(key); }
 
