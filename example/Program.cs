@@ -20,6 +20,11 @@ public static class Program
         return Array.IndexOf(args, word) >= 0;
     }
 
+    private static bool BoxShowing()
+    {
+        return GUIMessageBoxManager.Instance != null && GUIMessageBoxManager.Instance.Showing;
+    }
+
     private static void Frames(int count)
     {
         for (int i = 0; i < count; i++)
@@ -57,11 +62,11 @@ public static class Program
         Scenes.RegisterAll();
 
         SceneManager.LoadSceneAsync("SceneLoading", LoadSceneMode.Single);
-        bool inMenu = EngineHost.RunUntil(() => GlobalManager.currentSceneName == "SceneMainMenu" || (GUIMessageBoxManager.Instance != null && GUIMessageBoxManager.Instance.Showing), 60)
+        bool inMenu = EngineHost.RunUntil(() => GlobalManager.currentSceneName == "SceneMainMenu" || BoxShowing(), 60)
             && GlobalManager.currentSceneName == "SceneMainMenu";
         if (!inMenu)
         {
-            Console.WriteLine(GUIMessageBoxManager.Instance != null && GUIMessageBoxManager.Instance.Showing ? "[host] message box: " + GUIMessageBoxManager.Instance.Message
+            Console.WriteLine(BoxShowing() ? "[host] message box: " + GUIMessageBoxManager.Instance.Message
                 : "[host] the main menu did not open within 60 s");
             return 1;
         }
@@ -111,7 +116,7 @@ public static class Program
         {
             Console.WriteLine("[host] scanned " + code);
             SceneVerification.Instance.StartCoroutine(SceneVerification.Instance.connetServer(code));
-            EngineHost.RunUntil(() => GUIMessageBoxManager.Instance != null && GUIMessageBoxManager.Instance.Showing, 30);
+            EngineHost.RunUntil(BoxShowing, 30);
             Console.WriteLine("[host] message box: " + GUIMessageBoxManager.Instance.Message);
             EngineHost.ClickGUIButton("确定");
             Frames(2);
