@@ -29,7 +29,10 @@ public static class Scenes
 
     private static void BuildMainMenu()
     {
-        new GameObject("ModeSelectBar", typeof(RectTransform)).transform.localPosition = new Vector3(-200, 0, 0);
+        // A screen-space canvas sits at the screen's centre; the bar is placed in it.
+        GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.transform.position = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+        Child(canvas, "ModeSelectBar", new Vector3(-200, 0, 0), typeof(RectTransform));
         new GameObject("ModeSelectBarAnimation", typeof(ModeSelectBarAnimation));
         GameObject button = new GameObject("ExhibitionButton", typeof(RectTransform), typeof(Image));
         button.GetComponent<Image>().sprite = Resources.Load<Sprite>("ui/btn_animation/1");

@@ -155,7 +155,7 @@ public class GameManagerEarthMoon : GameManagerBase {
         private void InitLineEarthMoonSystem() {
             Transform _trans = null;
             if (EarthMoonSystemDic.TryGetValue("earth", out _trans)) {
-                earthMoonSystemLine = earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/center_point2").gameObject;
+                earthMoonSystemLine = (earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/center_point2") ?? _trans.Find("center_point2")).gameObject;
                 
                 Transform _trans_moon = null;
                 if (EarthMoonSystemDic.TryGetValue("moon", out _trans_moon)) {
@@ -242,7 +242,7 @@ public class GameManagerEarthMoon : GameManagerBase {
             if (awakeFlag == false) {
                 Transform _trans_earth = null;
                 if (EarthMoonSystemDic.TryGetValue("earth", out _trans_earth)) {
-                    GameObject cpSolarSystem = earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/center_point2").gameObject;
+                    GameObject cpSolarSystem = (earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/center_point2") ?? _trans_earth.Find("center_point2")).gameObject;
 
                     Transform _trans_moon = null;
                     if (EarthMoonSystemDic.TryGetValue("moon", out _trans_moon)) {

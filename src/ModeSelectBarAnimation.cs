@@ -99,7 +99,7 @@ public class ModeSelectBarAnimation : MonoBehaviour {
                 {
                     currentPosX = popupPostion.x;
                 }
-                rectTrans.anchoredPosition = new Vector2(currentPosX, rectTrans.position.y);
+                rectTrans.anchoredPosition = new Vector2(currentPosX, rectTrans.anchoredPosition.y);
             }
             else
             {
@@ -110,7 +110,7 @@ public class ModeSelectBarAnimation : MonoBehaviour {
                     popDown = true;
                 }
 
-                rectTrans.anchoredPosition = new Vector2(currentPosX, rectTrans.position.y);
+                rectTrans.anchoredPosition = new Vector2(currentPosX, rectTrans.anchoredPosition.y);
             }
         }
     }

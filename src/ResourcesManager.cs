@@ -156,9 +156,12 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                                     if (LanguageManager.Instance.IsLanguageDownloaded(language) && incremental.Equals("true"))
                                     {
                                         Debug.Log("语言包：" + path + ".zip  大小：" + file_size);
-                                        LanguageManager.Instance.languageFileDic.Add(path, modeName);
-                                        temp.Add(path);
-                                        tempSize.Add(file_size);
+                                        LanguageManager.Instance.languageFileDic[path] = modeName;
+                                        if (!temp.Contains(path))
+                                        {
+                                            temp.Add(path);
+                                            tempSize.Add(file_size);
+                                        }
                                     }
                                 }
                             }
@@ -205,6 +208,8 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             if (www.error != null)
             {
                 Debug.Log("download commonConfigXml config.xml failed !!! www.error=" + www.error);
+                gameObject.AddComponent<GUIMessageBoxManager>();
+                GUIMessageBoxManager.Instance.Show(new Vector2(0, 0), new Vector2(1000, 300), "检测资源失败，请检查网络", delegate () { WWWerrorButton(); }, 1);
                 yield break;
             }
 
@@ -359,7 +364,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             {
                 Debug.Log("本地没有 " + fileConfigPath + " 这个文件，为什么会从本地加载？");
                 gameObject.AddComponent<GUIMessageBoxManager>();
-                GUIMessageBoxManager.Instance.Show(new Vector2(0, -Screen.height / 2), new Vector2(1000, 300), "本地文件错误，请联网重新下载", 1);
+                GUIMessageBoxManager.Instance.Show(new Vector2(0, -Screen.height / 2), new Vector2(1000, 300), "本地文件错误，请联网重新下载", delegate () { WWWerrorButton(); }, 1);
             }
         }
         float elapsedTime = Time.realtimeSinceStartup - startTime;
@@ -403,6 +408,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                 errorStr = www.error;
                 Debug.Log("download remote file failed !!! error=" + errorStr + ",,,times=" + times + ",,,f_url=" + f_url);
                 wwwConfigError = true;
+                www.Dispose();
                 www = null;
             }
             else
@@ -458,10 +464,10 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                 AppConst.ResourcesVersion = "v" + localVersion.Replace(".", "_");
             }
 
-            StartCoroutine(GetModeConfig(false));
-            while (modeDic.Count == 0)
+            yield return StartCoroutine(GetModeConfig(false));
+            if (modeDic.Count == 0)
             {
-                yield return new WaitForEndOfFrame();
+                yield break;
             }
 
             SceneLoading.finishDownloadCount = 0;
@@ -701,10 +707,10 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             Debug.Log("update_flag  :" + updateResourceFlag + ":" + sourceFilesXmlPath);
             
 
-            StartCoroutine(GetModeConfig(true));
-            while (modeDic.Count == 0)//这句是必须得有的
+            yield return StartCoroutine(GetModeConfig(true));
+            if (modeDic.Count == 0)//这句是必须得有的
             {
-                yield return new WaitForEndOfFrame();
+                yield break;
             }
 
             Debug.Log("读取到模式数量为：" + modeDic.Count);
@@ -1083,6 +1089,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                                 Debug.Log("不存在:" + localFile + ",去下载文件:" + pk_n2);
                                 waitingDownloadDic.Add(pk_n2, pk_size);
                                 SceneLoading.totalDownloadSize += temp_pk_size;
+                                break;
                             }
                         }
                     }
@@ -1372,7 +1379,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                     {
                         yield return new WaitForEndOfFrame();
                     }
-                    GameObject imagetarget = Instantiate(request.asset) as GameObject;
+                    GameObject imagetarget = request.asset != null ? Instantiate(request.asset) as GameObject : null;
                     if (imagetarget == null)
                     {
                         Debug.LogError("从Resources文件夹中创建游戏对象失败，path=" + prefab_path);
@@ -1607,6 +1614,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
         if (!File.Exists(Util.PersistentDataPath + assetBundleName))
         {
             Debug.Log("File : " + Util.PersistentDataPath + assetBundleName + " not found! ");
+            yield break;
         }
 
         AssetBundleCreateRequest assetRequest = AssetBundle.LoadFromFileAsync(Util.PersistentDataPath + assetBundleName);

@@ -25,7 +25,7 @@ namespace EasyAR
 			}
 			
 			if(transform!=trans)
-				gameObject.SetActive(false);
+				trans.gameObject.SetActive(false);
 		}
 		public void ShowObjects(Transform trans){
 			for(int i=0;i<trans.childCount;++i){
@@ -33,7 +33,7 @@ namespace EasyAR
 			}
 			
 			if(transform!=trans)
-				gameObject.SetActive(true);
+				trans.gameObject.SetActive(true);
 		}
 		
         private void OnTargetFound(TargetAbstractBehaviour behaviour)

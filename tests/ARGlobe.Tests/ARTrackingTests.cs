@@ -24,6 +24,7 @@ public class ARTrackingTests : AppTest
 
         Assert.True(ARBuilder.Instance.HideTarget("globe_globe_front"));
         Assert.False(model.activeInHierarchy);
+        Assert.True(model.transform.parent.gameObject.activeSelf);
         Assert.True(ARBuilder.Instance.ShowTarget("globe_globe_front"));
         Assert.True(model.activeInHierarchy);
         Assert.True(Logged("Found: ") && Logged("Lost: "));

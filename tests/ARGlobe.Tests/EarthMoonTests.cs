@@ -104,7 +104,7 @@ public class EarthMoonTests : AppTest
     }
 
     [Fact]
-    public void ResetEarthPosPutsTheEarthBackAndAMissingModelIsSkipped()
+    public void ResetEarthPosPutsTheEarthBackAndTheModelIsSetUpAgainOrSkippedWhenMissing()
     {
         OpenGame();
         Transform earth = manager.SolarSystemDic["earth"];
@@ -112,6 +112,11 @@ public class EarthMoonTests : AppTest
 
         manager.ResetEarthPos();
         Assert.Equal(0f, Vector3.Distance(new Vector3(5, 0, 0), earth.position), 3);
+
+        // center_point2 has moved onto the earth by now.
+        manager.InitSolarSystem();
+        Frames(2);
+        Assert.NotNull(earth.Find("center_point2"));
 
         Object.DestroyImmediate(Mode("Sphere01").gameObject);
         manager.InitSolarSystem();

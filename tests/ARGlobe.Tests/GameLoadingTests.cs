@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using EasyAR;
 using UnityEngine;
 using Xunit;
@@ -88,5 +89,40 @@ public class GameLoadingTests : AppTest
         Assert.True(Logged("本地加载config.xml 这个文件"));
         Assert.DoesNotContain(Requests, r => r.StartsWith("/v1_"));
         Assert.NotNull(GameObject.Find("earth_temp").transform.Find("mode0"));
+    }
+
+    [Fact]
+    public void WithoutTheSavedConfigTheBoxLeadsBackToTheMainMenu()
+    {
+        LoadGame();
+        Restart();
+        StartApp();
+        File.Delete(Path.Combine(Data, "config.xml"));
+
+        SceneMgr.Instance.StartCoroutine(SceneMgr.Instance.ChangeScene("SceneGame", true));
+        Run(() => Box() != null, "the message box");
+        Assert.Equal("本地文件错误，请联网重新下载", Box().Message);
+
+        EngineHost.ClickGUIButton("确定");
+        Run(() => Loaded("SceneMainMenu") && !Loaded("SceneLoading"), "the main menu");
+        ChangeScene("SceneGame", true);
+        Assert.NotNull(GameObject.Find("earth_temp").transform.Find("mode0"));
+    }
+
+    [Fact]
+    public void APackageThatTwoListEntriesNameAndAMarkerWithoutPrefabStillLoadTheGame()
+    {
+        string config = Path.Combine(Served, "config.xml");
+        File.WriteAllText(config, File.ReadAllText(config).Replace("<others></others>", "<others><file path=\"mode1\" /></others>"));
+        using (ZipArchive zip = ZipFile.Open(Path.Combine(Served, "ImageTargets", "globe.zip"), ZipArchiveMode.Update))
+        {
+            zip.CreateEntry("globe_side.jpg");
+        }
+
+        LoadGame();
+
+        Assert.Single(Requests, r => r == "/v1_0/mode1/earthmoon");
+        Assert.Equal(3, ResourcesManager.Instance.imageTargetDic.Count);
+        Assert.True(Logged("path=Prefabs/ImageTargets/globe_side"));
     }
 }

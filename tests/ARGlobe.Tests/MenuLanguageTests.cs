@@ -49,6 +49,7 @@ public class MenuLanguageTests : AppTest
         Frames(25);
         Assert.True(ModeSelectBarAnimation.Instance.IsPopDown());
         Assert.Equal(shownX + 350, bar.anchoredPosition.x);
+        Assert.Equal(0f, bar.anchoredPosition.y);
 
         ModeSelectBarAnimation.Instance.PopUp();
         Frames(5);

@@ -49,6 +49,21 @@ public class StartTests : AppTest
     }
 
     [Fact]
+    public void AModeListThatFailsToDownloadShowsTheBoxThatTriesAgain()
+    {
+        string config = Path.Combine(Served, "config.xml");
+        File.Move(config, config + ".bak");
+        SceneManager_LoadFirst();
+        Run(() => Box() != null, "the message box");
+        Assert.Equal("检测资源失败，请检查网络", Box().Message);
+
+        File.Move(config + ".bak", config);
+        EngineHost.ClickGUIButton("确定");
+        Run(() => GlobalManager.currentSceneName == "SceneMainMenu", "the main menu");
+        Assert.True(ResourcesManager.Instance.modeDic.ContainsKey("mode0"));
+    }
+
+    [Fact]
     public void WithoutServerTheSavedListsReachTheMainMenu()
     {
         File.Copy(Path.Combine(Served, "files.xml"), Path.Combine(Data, AppConst.localFilesXml));
