@@ -396,17 +396,16 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
     {
         bool wwwConfigError = false;
         string errorStr = string.Empty;
-        string f_url = url;
         while (times-- > 0)
         {
-            WWW www = new WWW(f_url);
+            WWW www = new WWW(url);
             while (!www.isDone){
                 yield return new WaitForEndOfFrame();
             }
             if (www.error != null)
             {
                 errorStr = www.error;
-                Debug.Log("download remote file failed !!! error=" + errorStr + ",,,times=" + times + ",,,f_url=" + f_url);
+                Debug.Log("download remote file failed !!! error=" + errorStr + ",,,times=" + times + ",,,f_url=" + url);
                 wwwConfigError = true;
                 www.Dispose();
                 www = null;
@@ -579,7 +578,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             }
 
 
-            float s1 = Time.realtimeSinceStartup;
+            float parseStartTime = Time.realtimeSinceStartup;
             XmlDocument remote_xml = new XmlDocument();
             remote_xml.XmlResolver = null;
             Stream stream = new MemoryStream(www.bytes);
@@ -597,8 +596,8 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                     GlobalManager.auditFlag = remote_xml_node.Attributes[i].Value;
                 }
             }
-            float e1 = Time.realtimeSinceStartup - s1;
-            Debug.Log("创建远程XML对象 用时 :" + e1 + " seconds");
+            float parseElapsedTime = Time.realtimeSinceStartup - parseStartTime;
+            Debug.Log("创建远程XML对象 用时 :" + parseElapsedTime + " seconds");
 
             if (File.Exists(sourceFilesXmlPath))
             {
@@ -680,19 +679,18 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
 
             Debug.Log("资源更新检测 结束");
 
-            XmlNodeList fileList2 = remote_xml_node.ChildNodes;
-            string key2 = string.Empty;
-            foreach (XmlElement file in fileList2)
+            XmlNodeList remoteFileList = remote_xml_node.ChildNodes;
+            foreach (XmlElement file in remoteFileList)
             {
                 if (file.Name == "file")
                 {
                     List<string> tempList = new List<string>();
-                    key2 = file.GetAttribute("path");
+                    string remoteKey = file.GetAttribute("path");
                     tempList.Add(file.GetAttribute("belong"));
                     tempList.Add(file.GetAttribute("belong_size"));
                     tempList.Add(file.GetAttribute("md5"));
                     tempList.Add(file.GetAttribute("size"));
-                    remoteFileDic.Add(key2, tempList);
+                    remoteFileDic.Add(remoteKey, tempList);
                 }
             }
 
@@ -794,7 +792,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
 
     public IEnumerator OnUpdateResource()
     {
-        UnityEngine.Debug.Log("OnUpdateResource()");
+        Debug.Log("OnUpdateResource()");
 
         zipUtil = new MyZipUtil();
         zipUtil.ClearQueue();
@@ -1022,9 +1020,8 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                 {
                     Directory.CreateDirectory(path);
                 }
-                List<string> localflist = new List<string>();
-                bool f1 = localFileDic.TryGetValue(rf_key, out localflist);
-                if (File.Exists(localFile) && f1)
+                List<string> localflist;
+                if (File.Exists(localFile) && localFileDic.TryGetValue(rf_key, out localflist))
                 {
                     string md5 = rf_list[2];
                     string md5_old = localflist[2];
@@ -1042,9 +1039,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                         }
                         else
                         {
-                            string pk_name2 = rf_key.Substring(0, rf_key.LastIndexOf(rf_list[0])) + rf_list[0];
-                            string pk_name3 = pk_name2 + ".zip";
-                            pk_name = pk_name3;
+                            pk_name = rf_key.Substring(0, rf_key.LastIndexOf(rf_list[0])) + rf_list[0] + ".zip";
                             pk_size = rf_list[1];
                             temp_pk_size = long.Parse(rf_list[1]);
                             
@@ -1060,34 +1055,32 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                 }
                 else
                 {
-                    string pk_n2 = string.Empty;
+                    string pk_name = string.Empty;
                     string pk_size = string.Empty;
                     long temp_pk_size = 0L;
                     if (rf_list[0] == string.Empty)
                     {
-                        pk_n2 = rf_key;
+                        pk_name = rf_key;
                         pk_size = rf_list[3];
                         temp_pk_size = long.Parse(rf_list[3]);
                         
                     }
                     else
                     {
-                        string pk_name4 = rf_key.Substring(0, rf_key.LastIndexOf(rf_list[0])) + rf_list[0];
-                        string pk_name5 = pk_name4 + ".zip";
-                        pk_n2 = pk_name5;
+                        pk_name = rf_key.Substring(0, rf_key.LastIndexOf(rf_list[0])) + rf_list[0] + ".zip";
                         pk_size = rf_list[1];
                         temp_pk_size = long.Parse(rf_list[1]);
                         
                     }
 
-                    if (!waitingDownloadDic.ContainsKey(pk_n2))
+                    if (!waitingDownloadDic.ContainsKey(pk_name))
                     {
                         for (int i = 0; i < necessaryDownList.Count; ++i)
                         {
-                            if (pk_n2.Contains(necessaryDownList[i]))//对必要下载的起作用
+                            if (pk_name.Contains(necessaryDownList[i]))//对必要下载的起作用
                             {
-                                Debug.Log("不存在:" + localFile + ",去下载文件:" + pk_n2);
-                                waitingDownloadDic.Add(pk_n2, pk_size);
+                                Debug.Log("不存在:" + localFile + ",去下载文件:" + pk_name);
+                                waitingDownloadDic.Add(pk_name, pk_size);
                                 SceneLoading.totalDownloadSize += temp_pk_size;
                                 break;
                             }
@@ -1179,9 +1172,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
 
     public bool IsDownFinish()
     {
-        int a = SceneLoading.finishDownloadCount;
-        int b = SceneLoading.totalDownloadCount;
-        return a >= b;
+        return SceneLoading.finishDownloadCount >= SceneLoading.totalDownloadCount;
     }
 
     /// <summary>
@@ -1211,10 +1202,9 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
         float startTime = Time.realtimeSinceStartup;
         float elapsedTime = 0f;
         float timeOut = 0f;
-        string f_url = url;
-        using (WWW www = new WWW(f_url))
+        using (WWW www = new WWW(url))
         {
-            Debug.Log("开始WWW下载: f_url=" + f_url);
+            Debug.Log("开始WWW下载: f_url=" + url);
             while (!www.isDone)
             {
                 long size = (long)(long.Parse(file_size) * (www.progress));
@@ -1244,9 +1234,9 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                 if (string.IsNullOrEmpty(www.error))
                 {
                     elapsedTime = Time.realtimeSinceStartup - startTime;
-                    Debug.Log("下载成功:" + f_url + "  保存到 :" + dataPath + "  cost :" + elapsedTime + " seconds");
+                    Debug.Log("下载成功:" + url + "  保存到 :" + dataPath + "  cost :" + elapsedTime + " seconds");
                    
-                    if (f_url.EndsWith(".zip"))
+                    if (url.EndsWith(".zip"))
                     {
                         //流读入压缩包 一个个文件解压出来　写到指定目录
                         zipUtil.AddToQueue(dataPath.Replace(".zip", string.Empty), new MemoryStream(www.bytes));
@@ -1263,7 +1253,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
                 }
                 else
                 {
-                    Debug.LogError("www err=" + www.error + " f_url=" + f_url);
+                    Debug.LogError("www err=" + www.error + " f_url=" + url);
                     AddItemDownloadQueue(keyInList, url);
                     downloadingDic.Remove(url);
                 }
@@ -1288,7 +1278,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
         {
             return new Dictionary<string, string>();
         }
-        return GetAllImagesFiles(marksDirectory); ;
+        return GetAllImagesFiles(marksDirectory);
     }
 
     private Dictionary<string, string> GetAllImagesFiles(string path)
@@ -1436,16 +1426,16 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             SceneLoading.totalLoadCount = 1;
             GlobalManager.newVersionUpdate = false;
             {
-                string sn = AppConst.BuildVersion.Split(new char[] { '.' })[0];
-                string sn2 = AppConst.RemoteBuildVersion.Split(new char[] { '.' })[0];
-                if (int.Parse(sn) < int.Parse(sn2))
+                string buildMajor = AppConst.BuildVersion.Split(new char[] { '.' })[0];
+                string remoteBuildMajor = AppConst.RemoteBuildVersion.Split(new char[] { '.' })[0];
+                if (int.Parse(buildMajor) < int.Parse(remoteBuildMajor))
                 {
                     GlobalManager.newVersionUpdate = true;
                 }
             }
             SceneLoading.finishLoadCount++;
             yield return SceneManager.LoadSceneAsync("SceneMainMenu", LoadSceneMode.Additive);
-            UnityAllSceneSingleton<SceneMgr>.Instance.UnloadLastScene("SceneLoading");
+            SceneMgr.Instance.UnloadLastScene("SceneLoading");
             GlobalManager.currentSceneName = GlobalManager.nextSceneName;
             GC.Collect();
             GC.Collect(1);
@@ -1457,7 +1447,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             SceneLoading.finishLoadCount++;
 
             yield return StartCoroutine(SceneMgr.Instance.ChangeScene(GlobalManager.nextSceneName, false));
-            UnityAllSceneSingleton<SceneMgr>.Instance.UnloadLastScene("SceneLoading");
+            SceneMgr.Instance.UnloadLastScene("SceneLoading");
             GlobalManager.currentSceneName = GlobalManager.nextSceneName;
             Resources.UnloadUnusedAssets();
             GC.Collect();
@@ -1494,7 +1484,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
             yield return SceneManager.LoadSceneAsync(GlobalManager.nextSceneName, LoadSceneMode.Additive);
             float elapsedTime = Time.realtimeSinceStartup - startTime;
             Debug.Log("ChangeScene(SceneGame) Finished loading  " + elapsedTime + " seconds");
-            UnityAllSceneSingleton<SceneMgr>.Instance.UnloadLastScene("SceneLoading");
+            SceneMgr.Instance.UnloadLastScene("SceneLoading");
             GlobalManager.currentSceneName = GlobalManager.nextSceneName;
             Resources.UnloadUnusedAssets();
             GC.Collect();
@@ -1544,18 +1534,18 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
         GameObject prefab = request.GetAsset<GameObject>();
         if (prefab != null)
         {
-            GameObject lambert = GameObject.Instantiate(prefab) as GameObject;
+            GameObject go = GameObject.Instantiate(prefab);
             if (go_name == "GameObject")
             {
-                lambert.name = assetName;
+                go.name = assetName;
             }
             else
             {
-                lambert.name = go_name;
+                go.name = go_name;
             }
 
 
-            lambert.transform.parent = parent.transform;
+            go.transform.parent = parent.transform;
         }
         UnloadAssetBundle(assetBundleName);
     }
