@@ -22,7 +22,7 @@ public class GameManagerEarthMoon : GameManagerBase {
         public GameObject earthMoonBtn = null;
         public Shader lightshader = null;
         private float time;
-        private int exhibitionButtonFrame = 0;
+        private int animationFrame = 0;
         /// <summary>
         /// Frame numbers for the popup animation, played in this order; 6 and 7 repeat to hold a
         /// short loop before the sequence moves on.
@@ -138,10 +138,9 @@ public class GameManagerEarthMoon : GameManagerBase {
 
                 Transform _trans_earth = null;
                 if (SolarSystemDic.TryGetValue("earth", out _trans_earth)) {
-                    float _radius = 0f;
                     // The radius uses local positions, so it matches only while both objects share
                     // a parent space.
-                    _radius = Vector3.Distance(cpSolarSystem.transform.localPosition, _trans_earth.transform.localPosition);
+                    float _radius = Vector3.Distance(cpSolarSystem.transform.localPosition, _trans_earth.transform.localPosition);
                     TrollDrawLine tdl = cpSolarSystem.GetComponent<TrollDrawLine>();
                     if (tdl != null) {
                         tdl.radius = _radius;
@@ -159,10 +158,9 @@ public class GameManagerEarthMoon : GameManagerBase {
                 
                 Transform _trans_moon = null;
                 if (EarthMoonSystemDic.TryGetValue("moon", out _trans_moon)) {
-                    float _radius = 0f;
                     // The radius is the local distance from center_point2 to the moon, so the
                     // drawn circle passes through the moon.
-                    _radius = Vector3.Distance(earthMoonSystemLine.transform.localPosition, _trans_moon.transform.localPosition);
+                    float _radius = Vector3.Distance(earthMoonSystemLine.transform.localPosition, _trans_moon.transform.localPosition);
                     TrollDrawLine tdl = earthMoonSystemLine.GetComponent<TrollDrawLine>();
                     if (tdl != null) {
                         tdl.radius = _radius;
@@ -177,7 +175,6 @@ public class GameManagerEarthMoon : GameManagerBase {
         public void ResetEarthPos() {
             Transform _trans = null;
             if (SolarSystemDic.TryGetValue("earth", out _trans)) {
-                Vector3 _pos = _trans.position;
                 _trans.position = earth_pos_bak;
 
                 _trans.rotation = earth_rotation_bak;
@@ -242,24 +239,23 @@ public class GameManagerEarthMoon : GameManagerBase {
             if (awakeFlag == false) {
                 Transform _trans_earth = null;
                 if (EarthMoonSystemDic.TryGetValue("earth", out _trans_earth)) {
-                    GameObject cpSolarSystem = (earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/center_point2") ?? _trans_earth.Find("center_point2")).gameObject;
+                    GameObject cpEarthMoonSystem = (earthRoot.transform.Find(AppConst.ModeName_EarthMoon + "/center_point2") ?? _trans_earth.Find("center_point2")).gameObject;
 
                     Transform _trans_moon = null;
                     if (EarthMoonSystemDic.TryGetValue("moon", out _trans_moon)) {
-                        float _radius = 0f;
-                        _radius = Vector3.Distance(cpSolarSystem.transform.localPosition, _trans_moon.transform.localPosition);
-                        TrollDrawLine tdl = cpSolarSystem.GetComponent<TrollDrawLine>();
+                        float _radius = Vector3.Distance(cpEarthMoonSystem.transform.localPosition, _trans_moon.transform.localPosition);
+                        TrollDrawLine tdl = cpEarthMoonSystem.GetComponent<TrollDrawLine>();
                         if (tdl != null) {
                             tdl.radius = _radius;
                             if (tdl.isActiveAndEnabled) {
                                 awakeFlag = true;
                                 // Reparenting keeps the world position, so center_point2 then
                                 // follows the earth as the earth moves.
-                                cpSolarSystem.transform.SetParent(_trans_earth);
+                                cpEarthMoonSystem.transform.SetParent(_trans_earth);
                                 // Tilts the line 90 degrees about X, laying the drawn circle in
                                 // the moon's orbit plane.
-                                cpSolarSystem.transform.localRotation = Quaternion.Euler(90, 0, 0);
-                                cpSolarSystem.transform.localScale = Vector3.one;
+                                cpEarthMoonSystem.transform.localRotation = Quaternion.Euler(90, 0, 0);
+                                cpEarthMoonSystem.transform.localScale = Vector3.one;
                             }
                         }
                     }
@@ -272,7 +268,6 @@ public class GameManagerEarthMoon : GameManagerBase {
                     Vector3 target = _trans_earth.position;
                     Transform _trans_moon = null;
                     if (EarthMoonSystemDic.TryGetValue("moon", out _trans_moon)) {
-                        Vector3 v = _trans_moon.position;
                         // Spins the moon by -10 degrees per second about its own Y axis; at 60 fps
                         // that is about 0.17 degrees per frame.
                         _trans_moon.Rotate(0f, -10f * Time.deltaTime, 0, Space.Self);
@@ -285,8 +280,8 @@ public class GameManagerEarthMoon : GameManagerBase {
                     _trans_light.LookAt(target);
                 }
 
-                ParticleSystem[] textureMeshs = _trans.GetComponentsInChildren<ParticleSystem>();
-                foreach (ParticleSystem pSystem in textureMeshs) {
+                ParticleSystem[] particleSystems = _trans.GetComponentsInChildren<ParticleSystem>();
+                foreach (ParticleSystem pSystem in particleSystems) {
                     // Keeps the sun's particle systems turned toward the AR camera.
                     pSystem.transform.LookAt(earthCameraGo.transform);
                 }
@@ -309,7 +304,6 @@ public class GameManagerEarthMoon : GameManagerBase {
         public void UpdateAutogiration() {
             Transform _trans = null;
             if (SolarSystemDic.TryGetValue("sun", out _trans)) {
-                Vector3 target = _trans.position;
                 Transform _trans_earth = null;
                 if (SolarSystemDic.TryGetValue("earth", out _trans_earth)) {
                     _trans_earth.Rotate(0f, 0f, -15f * Time.deltaTime, Space.Self);
@@ -337,12 +331,12 @@ public class GameManagerEarthMoon : GameManagerBase {
                     }
                     // Loads e.g. "ui/earthmoon_animation/2/7". It requests the type of the current
                     // sprite, so _image.sprite must be non-null here.
-                    _image.sprite = Resources.Load("ui/earthmoon_animation/" + index + "/" + frameList[exhibitionButtonFrame], _image.sprite.GetType()) as Sprite;
+                    _image.sprite = Resources.Load("ui/earthmoon_animation/" + index + "/" + frameList[animationFrame], _image.sprite.GetType()) as Sprite;
                     _image.SetNativeSize();
-                    exhibitionButtonFrame++;
+                    animationFrame++;
                     // Wraps to frame 0 so the sequence loops.
-                    if (exhibitionButtonFrame >= frameList.Length) {
-                        exhibitionButtonFrame = 0;
+                    if (animationFrame >= frameList.Length) {
+                        animationFrame = 0;
                     }
                 }
             }
@@ -461,7 +455,6 @@ public class GameManagerEarthMoon : GameManagerBase {
 
                     descriptionIndex = 0;
                     if (earthDataPath.descriptionPath.Count > 0) {
-                        descriptionIndex = 0;
                         
                         // the text of the description.
                         string filePath = earthDataPath.descriptionPath[descriptionIndex];
@@ -471,7 +464,7 @@ public class GameManagerEarthMoon : GameManagerBase {
                             string lowerFilePath = filePathArr[0].ToLowerInvariant();
                             string fileName = lowerFilePath.Substring(lowerFilePath.LastIndexOf("/") + 1);
 
-                            TextAsset _textAsset = UnityAllSceneSingleton<ResourcesManager>.Instance.LoadFileFromAssetBundle<TextAsset>(lowerFilePath, fileName);
+                            TextAsset _textAsset = ResourcesManager.Instance.LoadFileFromAssetBundle<TextAsset>(lowerFilePath, fileName);
 
                             if (!popupWindowRemoveableABDic.ContainsKey(lowerFilePath)) {
                                 popupWindowRemoveableABDic.Add(lowerFilePath, fileName);
@@ -500,9 +493,9 @@ public class GameManagerEarthMoon : GameManagerBase {
                             // Loads asynchronously; the callback may run after the window has
                             // closed, when popUpWindowAudio is null, and SetManualAudioButton then
                             // returns early.
-                            StartCoroutine(UnityAllSceneSingleton<ResourcesManager>.Instance.LoadFileFromAssetBundleAsync<AudioClip>(lowerFilePath, fileName, new ResourcesManager.LoadFileFromAssetBundleAsyncCallBack((UnityEngine.Object audioClip) => {
-                                SetManualAudioButton((audioClip as AudioClip), soundAudioBtn, true);
-                            })));
+                            StartCoroutine(ResourcesManager.Instance.LoadFileFromAssetBundleAsync<AudioClip>(lowerFilePath, fileName, (UnityEngine.Object audioClip) => {
+                                SetManualAudioButton(audioClip as AudioClip, soundAudioBtn, true);
+                            }));
                             if (!popupWindowRemoveableABDic.ContainsKey(lowerFilePath)) {
                                 popupWindowRemoveableABDic.Add(lowerFilePath, fileName);
                             }
@@ -548,12 +541,11 @@ public class GameManagerEarthMoon : GameManagerBase {
             UnityEngine.Object.DestroyImmediate(popUpWindowAudio);
             popUpWindowAudio = null;
 
-            foreach (KeyValuePair<string, string> kg in popupWindowRemoveableABDic) {
-                string filePath = kg.Key;
-                string fileName = kg.Value;
+            foreach (KeyValuePair<string, string> kv in popupWindowRemoveableABDic) {
+                string filePath = kv.Key;
                 // Unloads each bundle the popup loaded; UnloadUnusedAssets then frees what they
                 // left behind.
-                UnityAllSceneSingleton<ResourcesManager>.Instance.UnloadAssetBundle(filePath);
+                ResourcesManager.Instance.UnloadAssetBundle(filePath);
             }
             popupWindowRemoveableABDic.Clear();
             Resources.UnloadUnusedAssets();

@@ -122,8 +122,7 @@ public class GameManagerSolarSystem : GameManagerBase {
                 GameObject cpSolarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/center_point" + (i + 1)).gameObject;
                 Transform _trans = kv.Value;
 
-                float _radius = 0f;
-                _radius = Vector3.Distance(cpSolarSystem.transform.localPosition, _trans.localPosition);
+                float _radius = Vector3.Distance(cpSolarSystem.transform.localPosition, _trans.localPosition);
                 TrollDrawLine tdl = cpSolarSystem.GetComponent<TrollDrawLine>();
                 if (tdl != null) {
 
@@ -205,8 +204,7 @@ public class GameManagerSolarSystem : GameManagerBase {
         public void updateSolarSystem() {
             GameObject solarSystem = earthRoot.transform.Find(AppConst.ModeName_SolarSystem + "/Sphere01")?.gameObject;
             if (solarSystem != null) {
-                Transform _trans = null;
-                _trans = solarSystem.transform;
+                Transform _trans = solarSystem.transform;
                 Vector3 target = _trans.position;
                 Vector3 earth_position = target;
                 float LOCAL_DISTANCE = 50f;
@@ -230,17 +228,15 @@ public class GameManagerSolarSystem : GameManagerBase {
                     }
                     i++;
                 }
-                i = 0;
                 foreach (KeyValuePair<string, Transform> kv in EarthMoonSystemDic) {
                     Transform _planet_trans = kv.Value;
                     // Every earth descendant circles the earth at 100 degrees per second, so one
                     // orbit takes 3.6 seconds.
                     _planet_trans.RotateAround(earth_position, _planet_trans.parent.forward, -100f * Time.deltaTime);
-                    i++;
                 }
                 // Throws if Sphere01 has no direct child named "sun".
-                ParticleSystem[] textureMeshs = solarSystem.transform.Find("sun").GetComponentsInChildren<ParticleSystem>();
-                foreach (ParticleSystem pSystem in textureMeshs) {
+                ParticleSystem[] particleSystems = solarSystem.transform.Find("sun").GetComponentsInChildren<ParticleSystem>();
+                foreach (ParticleSystem pSystem in particleSystems) {
                     pSystem.transform.LookAt(earthCameraGo.transform);
                 }
                 // Free mode only holds while the sun is the object looked at.
