@@ -18,7 +18,7 @@ public class ARGlobeManager : MonoBehaviour
         _Instance = this;
         GlobalManager.ImageTargetsDic.Clear();
 
-        float t0 = Time.realtimeSinceStartup;
+        float startTime = Time.realtimeSinceStartup;
 
         imageTargetBehaviour = GameObject.FindObjectsOfType<EasyImageTargetBehaviour>();
 
@@ -43,10 +43,9 @@ public class ARGlobeManager : MonoBehaviour
             trackerBehaviour.TargetUnload += OnTargetUnload;
         }
 
-        float t1 = Time.realtimeSinceStartup;
-        float t2 = t1 - t0;
+        float elapsedTime = Time.realtimeSinceStartup - startTime;
 
-        Debug.Log(" ARGlobeStart  Awake  " + t2 + " seconds");
+        Debug.Log(" ARGlobeStart  Awake  " + elapsedTime + " seconds");
     }
 
 

@@ -19,7 +19,7 @@ public class LanguageTexture : MonoBehaviour
             _filePath = value;
             string bundlePath = value.Replace("Assets/", string.Empty).Split(new char[] { '.' })[0].ToLowerInvariant();
             string assetName = bundlePath.Substring(bundlePath.LastIndexOf("/") + 1);
-            Sprite sprite = UnityAllSceneSingleton<ResourcesManager>.Instance.LoadFileFromAssetBundle<Sprite>(bundlePath, assetName);
+            Sprite sprite = ResourcesManager.Instance.LoadFileFromAssetBundle<Sprite>(bundlePath, assetName);
             if (sprite != null)
             {
                 GetComponent<Image>().sprite = sprite;

@@ -35,7 +35,7 @@ public class PopUpWindowAudio : MonoBehaviour
 
     public void AddAsyncAudioList(string bundlePath, string assetName)
     {
-        StartCoroutine(UnityAllSceneSingleton<ResourcesManager>.Instance.LoadFileFromAssetBundleAsync<AudioClip>(bundlePath, assetName, delegate (Object obj)
+        StartCoroutine(ResourcesManager.Instance.LoadFileFromAssetBundleAsync<AudioClip>(bundlePath, assetName, delegate (Object obj)
         {
             AudioClip clip = obj as AudioClip;
             if (clip != null)

@@ -61,7 +61,7 @@ public class ResourcesManager : UnityAllSceneSingleton<ResourcesManager>
 
     public static void Init()
     {
-        ins = UnityAllSceneSingleton<ResourcesManager>.Instance;
+        ins = ResourcesManager.Instance;
     }
 
     private void  WebErrorProcess()

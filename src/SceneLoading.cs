@@ -35,7 +35,7 @@ public class SceneLoading : MonoBehaviour
         totalDownloadSize = 0;
         finishDownloadSize = 0;
 
-        ResourcesManager rm = UnityAllSceneSingleton<ResourcesManager>.Instance;
+        ResourcesManager rm = ResourcesManager.Instance;
         rm.StartCoroutine(rm.CheckUpdateResource());
     }
 }
